@@ -6,6 +6,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraBars.Ribbon;
@@ -45,6 +46,8 @@ namespace Welrilio.StandInShell
         /// </summary>
         public static ShellForm Start()
         {
+            if (!(SynchronizationContext.Current is WindowsFormsSynchronizationContext))
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var root = new WorkItem();
             var undoRedo = new UndoRedoManager(root);
             var postGis = new PostGisDataSource();
@@ -59,8 +62,7 @@ namespace Welrilio.StandInShell
 
             var shell = new ShellForm(root);
             root.Items.Add(shell);
-            string folder = Path.GetDirectoryName(typeof(ShellForm).Assembly.Location);
-            foreach (string file in Directory.GetFiles(folder, "LANNOLOR.Welrilio.*Module.dll"))
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "LANNOLOR.Welrilio.*Module.dll"))
                 foreach (Type type in Assembly.LoadFrom(file).GetTypes().Where(t => typeof(ModuleInit).IsAssignableFrom(t)))
                     ((ModuleInit)root.Items.AddNew(type)).Load();
             return shell;
