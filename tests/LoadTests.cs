@@ -1,6 +1,8 @@
 using System.Linq;
-using System.Windows.Forms;
+using LANNOLOR.Welrilio.Infrastructure.Interface;
+using LANNOLOR.Welrilio.SysCommonModule;
 using LANNOLOR.Welrilio.SysCommonModule.Interface.Services;
+using LANNOLOR.Welrilio.SysCommonModule.Views.LogView;
 using Xunit;
 
 namespace Tests
@@ -13,15 +15,21 @@ namespace Tests
         public LoadTests(ShellFixture shell) { _shell = shell; }
 
         [Fact]
-        public void Scratch()
+        public void LoadingTheModuleAddsItsItemsAndServices()
         {
-            System.Console.WriteLine("LOC: " + typeof(Welrilio.StandInShell.ShellForm).Assembly.Location + " " + string.Join(",", System.IO.Directory.GetFiles(System.IO.Path.GetDirectoryName(typeof(Welrilio.StandInShell.ShellForm).Assembly.Location), "LANNOLOR.Welrilio.*Module.dll")));
-            System.Console.WriteLine("ITEMS: " + string.Join(",", _shell.Ui(() => ShellFixture.Items(_shell.Shell).Select(i => i.Text).ToArray())));
-            System.Console.WriteLine("CONTROLS: " + string.Join(",", _shell.Ui(() => ShellFixture.Controls<Control>(_shell.Shell).Select(i => i.GetType().Name).ToArray())));
-            _shell.Answer(f => { System.Console.WriteLine("DIALOG " + f.GetType().FullName + " " + f.Text); foreach (var c in ShellFixture.Controls<Control>(f)) System.Console.WriteLine("  " + c.GetType().Name + " '" + c.Text + "' " + c.Name); f.DialogResult = DialogResult.Cancel; });
-            _shell.Click("Open");
-            _shell.Answer(f => { System.Console.WriteLine("DIALOG " + f.GetType().FullName + " " + f.Text); foreach (var c in ShellFixture.Controls<Control>(f)) System.Console.WriteLine("  " + c.GetType().Name + " '" + c.Text + "' " + c.Name); f.DialogResult = DialogResult.Yes; });
-            _shell.Do(() => System.Console.WriteLine("MB returned " + MessageBox.Show("hello", "cap", MessageBoxButtons.YesNo)));
+            foreach (string caption in new[] { "New", "Open", "View log", "Multiple editors", "Exit", "Most recent files" })
+                Assert.True(_shell.Item(caption).Enabled, caption);
+            foreach (string caption in new[] { "Close project", "Save project to the database", "Save as", "Import SOBEK 2 MDB file", "Undo", "Redo" })
+                Assert.False(_shell.Item(caption).Enabled, caption);
+            Assert.Equal(new[] { "Undo/redo:", "Views:", "Options:", "ProjectFile:", "ManageModel:", "Exit:" }.OrderBy(s => s),
+                _shell.Ui(() => ShellFixture.Items(_shell.Shell).Select(i => i.Text).Where(t => t != null && t.EndsWith(":")).OrderBy(s => s).ToArray()));
+
+            var root = _shell.Shell.RootWorkItem;
+            Assert.IsType<LANNOLOR.Welrilio.SysCommonModule.Services.ProjectStatusManager>(root.Services.Get<IProjectStatusManager>());
+            var module = (ControlledWorkItem<ModuleController>)root.WorkItems["SysCommonModule"];
+            Assert.NotNull(module.Controller);
+            Assert.True(module.SmartParts.Contains("LogView"));
+            Assert.NotNull(InterceptKeys.KeysCallback);
         }
     }
 }

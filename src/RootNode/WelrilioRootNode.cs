@@ -107,7 +107,7 @@ namespace LANNOLOR.Welrilio.SysCommonModule.RootNode
             {
                 var globalData = projectRootData.ModuleData;
 
-                return globalData.DBType != DBTypes.Spatialite
+                return globalData.DBType == DBTypes.Spatialite
                            ? string.Format("SpatiaLite, {0}", globalData.DBFilePath)
                            : string.Format("PostGIS, {0}, {1}", globalData.ServerName, globalData.DBName);
             }
