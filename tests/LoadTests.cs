@@ -18,11 +18,11 @@ namespace Tests
         public void LoadingTheModuleAddsItsItemsAndServices()
         {
             foreach (string caption in new[] { "New", "Open", "View log", "Multiple editors", "Exit", "Most recent files" })
-                Assert.True(_shell.Item(caption).Enabled, caption);
+                Assert.True(_shell.EnabledAtLoad[caption], caption);
             foreach (string caption in new[] { "Close project", "Save project to the database", "Save as", "Import SOBEK 2 MDB file", "Undo", "Redo" })
-                Assert.False(_shell.Item(caption).Enabled, caption);
-            Assert.Equal(new[] { "Undo/redo:", "Views:", "Options:", "ProjectFile:", "ManageModel:", "Exit:" }.OrderBy(s => s),
-                _shell.Ui(() => ShellFixture.Items(_shell.Shell).Select(i => i.Text).Where(t => t != null && t.EndsWith(":")).OrderBy(s => s).ToArray()));
+                Assert.False(_shell.EnabledAtLoad[caption], caption);
+            Assert.Equal(new[] { "Exit:", "ManageModel:", "Options:", "ProjectFile:", "Undo/redo:", "Views:" },
+                _shell.EnabledAtLoad.Keys.Where(t => t.EndsWith(":")).OrderBy(t => t));
 
             var root = _shell.Shell.RootWorkItem;
             Assert.IsType<LANNOLOR.Welrilio.SysCommonModule.Services.ProjectStatusManager>(root.Services.Get<IProjectStatusManager>());

@@ -5,7 +5,11 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using LANNOLOR.Welrilio.Infrastructure.Interface;
+using LANNOLOR.Welrilio.ProjectNodeData.SetupCommon;
 using LANNOLOR.Welrilio.SysCommonModule;
+using LANNOLOR.Welrilio.SysCommonModule.Interface.Services;
+using LANNOLOR.Welrilio.SysCommonModule.Services;
 using Welrilio.StandInShell;
 using Xunit;
 
@@ -44,11 +48,13 @@ namespace Tests
             thread.Start();
             Assert.True(ready.WaitOne(60000), "the shell did not start");
             RecentFileListAtLoad = Settings.Default.RecentFileList;
+            EnabledAtLoad = Ui(() => Items(Shell).Where(i => !string.IsNullOrEmpty(i.Text)).GroupBy(i => i.Text).ToDictionary(g => g.Key, g => g.All(i => i.Enabled)));
         }
 
         public ShellForm Shell { get; private set; }
         public string KeptRecentFile { get; private set; }
         public string RecentFileListAtLoad { get; private set; }
+        public Dictionary<string, bool> EnabledAtLoad { get; private set; }
         public List<string> Unanswered { get; } = new List<string>();
 
         public void Ui(Action action) { Shell.Invoke(action); }
@@ -67,6 +73,54 @@ namespace Tests
             Ui(() => { });
             Assert.Empty(Unanswered);
             Assert.True(_answers.IsEmpty, "a queued answer found no dialog");
+        }
+
+        public ModuleController Controller
+        {
+            get { return ((ControlledWorkItem<ModuleController>)Shell.RootWorkItem.WorkItems["SysCommonModule"]).Controller; }
+        }
+
+        public ProjectStatusManager StatusManager
+        {
+            get { return (ProjectStatusManager)Shell.RootWorkItem.Services.Get<IProjectStatusManager>(); }
+        }
+
+        public T Service<T>() { return Shell.RootWorkItem.Services.Get<T>(); }
+
+        /// <summary>Closes the open project, answering No to saving it.</summary>
+        public void CloseProject()
+        {
+            if (!Item("Close project").Enabled) return;
+            if (StatusManager.ProjectModified) Answer(Reply(DialogResult.No));
+            Click("Close project");
+        }
+
+        /// <summary>Opens a project file through Open and its file dialog.</summary>
+        public void Open(string file)
+        {
+            CloseProject();
+            Answer(ChooseFile(file));
+            Click("Open");
+        }
+
+        /// <summary>Answers a file dialog with that file.</summary>
+        public static Action<Form> ChooseFile(string file)
+        {
+            return form =>
+            {
+                Controls<ComboBox>(form).First(c => c.DropDownStyle == ComboBoxStyle.DropDown && c.GetType() == typeof(ComboBox)).Text = file;
+                Controls<Button>(form).First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+            };
+        }
+
+        /// <summary>Answers the New project dialog: edits its settings, then OK.</summary>
+        public static Action<Form> SetUp(Action<ProjectModuleSelectionData> edit)
+        {
+            return form =>
+            {
+                edit((ProjectModuleSelectionData)Controls<PropertyGrid>(form).Single().SelectedObject);
+                form.DialogResult = DialogResult.OK;
+            };
         }
 
         public static Action<Form> Reply(DialogResult result)

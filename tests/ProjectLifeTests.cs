@@ -1,0 +1,182 @@
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using LANNOLOR.Welrilio.DataModule.Interface;
+using LANNOLOR.Welrilio.DataModule.Interface.DataType;
+using LANNOLOR.Welrilio.Infrastructure.Interface;
+using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
+using LANNOLOR.Welrilio.ProjectLoaderPFS.Interface.Service;
+using LANNOLOR.Welrilio.ProjectNodeData.ProjectCommon;
+using LANNOLOR.Welrilio.ProjectNodeData.SetupCommon;
+using LANNOLOR.Welrilio.SysCommonModule;
+using Microsoft.Practices.CompositeUI.EventBroker;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("Shell")]
+    public class ProjectLifeTests
+    {
+        private readonly ShellFixture _shell;
+
+        public ProjectLifeTests(ShellFixture shell) { _shell = shell; }
+
+        /// <summary>A SpatiaLite project file, written the way the project file service reads it.</summary>
+        public static string WriteProject(string name, string server = "srv", int port = 5433)
+        {
+            string file = Path.Combine(ShellFixture.Scratch, name + ".amp");
+            File.WriteAllLines(file, new[]
+            {
+                "ModuleData.DBType=Spatialite", "ModuleData.DBFilePath=" + Path.Combine(ShellFixture.Scratch, name + ".sqlite"),
+                "ModuleData.ServerName=" + server, "ModuleData.DBName=" + name, "ModuleData.Port=" + port,
+                "ModuleData.UserName=modeller", "ModuleData.CollectionSystem=True"
+            });
+            return file;
+        }
+
+        private string Caption { get { return _shell.Ui(() => _shell.Shell.Text); } }
+
+        [Fact]
+        public void NewProjectAnsweredOkIsConnectedModifiedAndEnablesTheProjectCommands()
+        {
+            _shell.CloseProject();
+            string db = Path.Combine(ShellFixture.Scratch, "new.sqlite");
+            _shell.Answer(ShellFixture.SetUp(d => { d.DBType = DBTypes.Spatialite; d.DBFilePath = db; }));
+            _shell.Click("New");
+
+            Assert.Equal("MIKE URBAN, <No project file> - Base [SpatiaLite, " + db + "]*", Caption);
+            Assert.Equal(ConnectionState.Open, _shell.Service<IDataSourceSpatiaLite>().DbConnection.State);
+            foreach (string caption in new[] { "Close project", "Save project to the database", "Save as", "Import SOBEK 2 MDB file" })
+                Assert.True(_shell.Item(caption).Enabled, caption);
+
+            // Cancelling the setup of another new project leaves no project open.
+            _shell.Answer(ShellFixture.Reply(DialogResult.No), ShellFixture.Reply(DialogResult.Cancel));
+            _shell.Click("New");
+            Assert.Equal("MIKE URBAN", Caption);
+            Assert.False(_shell.Item("Close project").Enabled);
+        }
+
+        [Fact]
+        public void OpenReadsTheFileConnectsItsDatabaseAndRemembersIt()
+        {
+            string file = WriteProject("opened");
+            var recorder = new Recorder();
+            _shell.Shell.RootWorkItem.Items.Add(recorder);
+            _shell.Open(file);
+
+            Assert.Equal("MIKE URBAN, " + file + " - Base [SpatiaLite, " + Path.Combine(ShellFixture.Scratch, "opened.sqlite") + "]", Caption);
+            Assert.Equal(ConnectionState.Open, _shell.Service<IDataSourceSpatiaLite>().DbConnection.State);
+            Assert.Equal(MUModelOption.MIKEURBAN, _shell.Service<IDataSourceSpatiaLite>().ActiveModel);
+            Assert.EndsWith(";" + file, Settings.Default.RecentFileList);
+            Assert.Equal(new[] { "DBServerName=srv", "DBName=opened", "DBPort=5433", "DBUser=modeller" }, Settings.Default.RecentDBConfig.Cast<string>());
+            Assert.Equal(new[] { "DataBaseChanged Open", "ProjectOpened" }, recorder.Events);
+
+            // The map, once initialized for an opened project, restores its layout; not after an import.
+            var mapInitialized = _shell.Shell.RootWorkItem.EventTopics["MapInitialized"];
+            _shell.Ui(() => mapInitialized.Fire(this, new EventArgs<InvokeReason>(InvokeReason.Import), null, PublicationScope.Global));
+            _shell.Ui(() => mapInitialized.Fire(this, new EventArgs<InvokeReason>(InvokeReason.Open), null, PublicationScope.Global));
+            Assert.Equal("Layout restore", recorder.Events.Last());
+            _shell.Shell.RootWorkItem.Items.Remove(recorder);
+
+            // A new project takes the remembered server, port and user as its defaults.
+            ProjectModuleSelectionData offered = null;
+            _shell.Answer(ShellFixture.Reply(DialogResult.Yes), f => { offered = (ProjectModuleSelectionData)ShellFixture.Controls<PropertyGrid>(f).Single().SelectedObject; f.DialogResult = DialogResult.Cancel; });
+            _shell.Click("New");
+            Assert.Equal(new object[] { "srv", "opened", 5433, "modeller", true, true },
+                new object[] { offered.ServerName, offered.DBName, offered.Port, offered.UserName, offered.CreateNewDB, offered.CollectionSystem });
+        }
+
+        [Fact]
+        public void SaveAsWritesTheProjectThatOpensAgainWithTheSameSettings()
+        {
+            _shell.Open(WriteProject("original", "server1", 6000));
+            string copy = Path.Combine(ShellFixture.Scratch, "copy.amp");
+            _shell.Answer(ShellFixture.ChooseFile(copy));
+            _shell.Click("Save as");
+            Assert.True(File.Exists(copy));
+            Assert.EndsWith(";" + copy, Settings.Default.RecentFileList);
+
+            _shell.Open(copy);
+            var data = _shell.Service<IProjectFileOperations>().ProjectRootNodeData.ModuleData;
+            Assert.Equal(new object[] { DBTypes.Spatialite, "server1", 6000, "original", "modeller", true, false },
+                new object[] { data.DBType, data.ServerName, data.Port, data.DBName, data.UserName, data.CollectionSystem, data.WaterDistribute });
+            Assert.Contains("MIKE URBAN, " + copy + " - Base", Caption);
+        }
+
+        [Fact]
+        public void SaveOfANewProjectAsksForAFileAndClearsTheModifiedMark()
+        {
+            _shell.CloseProject();
+            _shell.Answer(ShellFixture.SetUp(d => { d.DBType = DBTypes.Spatialite; d.DBFilePath = Path.Combine(ShellFixture.Scratch, "saved.sqlite"); }));
+            _shell.Click("New");
+            string file = Path.Combine(ShellFixture.Scratch, "saved.amp");
+            _shell.Answer(ShellFixture.ChooseFile(file));
+            _shell.Click("Save project to the database");
+            Assert.True(File.Exists(file));
+            Assert.False(_shell.StatusManager.ProjectModified);
+            Assert.EndsWith("]", Caption);
+        }
+
+        [Fact]
+        public void ClosingAModifiedProjectAsksFirstAndCancelKeepsItAndTheWindow()
+        {
+            _shell.CloseProject();
+            _shell.Answer(ShellFixture.SetUp(d => { d.DBType = DBTypes.Spatialite; d.DBFilePath = Path.Combine(ShellFixture.Scratch, "closing.sqlite"); }));
+            _shell.Click("New");
+
+            _shell.Answer(ShellFixture.Reply(DialogResult.Cancel));
+            _shell.Click("Close project");
+            Assert.EndsWith("*", Caption);
+
+            _shell.Answer(ShellFixture.Reply(DialogResult.Cancel));
+            _shell.Do(() => _shell.Shell.Close());
+            Assert.True(_shell.Ui(() => _shell.Shell.Visible));
+            Assert.True(_shell.Item("Close project").Enabled);
+
+            _shell.Answer(ShellFixture.Reply(DialogResult.No));
+            _shell.Click("Close project");
+            Assert.Equal("MIKE URBAN", Caption);
+            Assert.Null(_shell.Service<IDataSourceSpatiaLite>().DbConnection);
+            foreach (string caption in new[] { "Close project", "Save project to the database", "Save as", "Import SOBEK 2 MDB file" })
+                Assert.False(_shell.Item(caption).Enabled, caption);
+        }
+
+        [Fact]
+        public void RecentFilesKeepTheLastOpenedFilesOnceEachAndOpenOnAClick()
+        {
+            Assert.Equal("1;" + _shell.KeptRecentFile, _shell.RecentFileListAtLoad);
+
+            string[] files = Enumerable.Range(1, 6).Select(i => WriteProject("recent" + i)).ToArray();
+            foreach (string file in files.Concat(new[] { files[2] }))
+                _shell.Ui(() => _shell.Controller.UpdateRecentFileList(file));
+            string[] expected = { files[1], files[3], files[4], files[5], files[2] };
+            Assert.Equal(expected.Length + ";" + string.Join(";", expected), Settings.Default.RecentFileList);
+            var menu = (ToolStripDropDownItem)_shell.Item("Most recent files");
+            Assert.Equal(expected.Select(Path.GetFileName), _shell.Ui(() => menu.DropDownItems.OfType<ToolStripMenuItem>().Select(i => i.Text).ToArray()));
+
+            _shell.CloseProject();
+            _shell.Click("recent4.amp");
+            Assert.StartsWith("MIKE URBAN, " + files[3] + " - Base", Caption);
+            Assert.EndsWith(";" + files[3], Settings.Default.RecentFileList);
+        }
+
+        [Fact]
+        public void CaptionNamesThePostGisDatabaseAndFollowsDatabaseCreation()
+        {
+            string file = Path.Combine(ShellFixture.Scratch, "postgis.amp");
+            File.WriteAllLines(file, new[]
+            {
+                "ModuleData.DBType=Postgres", "ModuleData.ServerName=localhost", "ModuleData.Port=5432",
+                "ModuleData.DBName=postgres", "ModuleData.UserName=postgres", "ModuleData.Password=postgres"
+            });
+            _shell.Open(file);
+            Assert.Equal("MIKE URBAN, " + file + " - Base [PostGIS, localhost, postgres]", Caption);
+
+            var projectFile = _shell.StatusManager.ProjFile;
+            _shell.Ui(() => projectFile.UpdateDBInfo((int)DBTypes.Postgres, "localhost", "created", "postgres", "postgres", 5432, null));
+            _shell.Ui(() => _shell.Shell.RootWorkItem.EventTopics["DataBaseChanged"].Fire(this, new DbChangeEventArgs(DBTypes.Postgres, InvokeReason.Create), null, PublicationScope.Global));
+            Assert.Equal("MIKE URBAN, " + file + " - Base [PostGIS, localhost, created]", Caption);
+        }
+    }
+}
