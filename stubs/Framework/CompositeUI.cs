@@ -69,6 +69,18 @@ namespace Microsoft.Practices.CompositeUI
 
         /// <summary>Called once the work item has its parent and has been built up.</summary>
         protected internal virtual void OnBuiltUp() { }
+
+        /// <summary>The first value under that key in this work item or its parents, else the default.</summary>
+        internal TValue FindInChain<TKey, TValue>(Func<WorkItem, Dictionary<TKey, TValue>> entries, TKey key)
+        {
+            for (WorkItem owner = this; owner != null; owner = owner.Parent)
+            {
+                TValue value;
+                if (entries(owner).TryGetValue(key, out value))
+                    return value;
+            }
+            return default(TValue);
+        }
     }
 
     /// <summary>Builds objects: the injection constructor, dependencies and the attributed members.</summary>
@@ -190,12 +202,9 @@ namespace Microsoft.Practices.CompositeUI
         {
             if (type.IsInstanceOfType(_workItem) && type.IsAssignableFrom(typeof(WorkItem)))
                 return _workItem;
-            for (WorkItem owner = _workItem; owner != null; owner = owner.Parent)
-            {
-                object service;
-                if (owner.Services._services.TryGetValue(type, out service))
-                    return service;
-            }
+            object service = _workItem.FindInChain(w => w.Services._services, type);
+            if (service != null)
+                return service;
             if (ensureExists)
                 throw new ServiceMissingException(type);
             return null;
@@ -244,7 +253,7 @@ namespace Microsoft.Practices.CompositeUI
         }
     }
 
-    public class WorkspaceCollection
+    public class WorkspaceCollection : IEnumerable<IWorkspace>
     {
         private readonly WorkItem _workItem;
         private readonly Dictionary<string, IWorkspace> _workspaces = new Dictionary<string, IWorkspace>();
@@ -254,19 +263,20 @@ namespace Microsoft.Practices.CompositeUI
         /// <summary>The workspace of that name here or in a parent, or null.</summary>
         public IWorkspace this[string name]
         {
-            get
-            {
-                for (WorkItem owner = _workItem; owner != null; owner = owner.Parent)
-                {
-                    IWorkspace workspace;
-                    if (owner.Workspaces._workspaces.TryGetValue(name, out workspace))
-                        return workspace;
-                }
-                return null;
-            }
+            get { return _workItem.FindInChain(w => w.Workspaces._workspaces, name); }
         }
 
         public void Add(IWorkspace workspace, string name) { _workspaces.Add(name, workspace); }
+
+        /// <summary>The workspaces of this work item and its parents.</summary>
+        public IEnumerator<IWorkspace> GetEnumerator()
+        {
+            for (WorkItem owner = _workItem; owner != null; owner = owner.Parent)
+                foreach (IWorkspace workspace in owner.Workspaces._workspaces.Values)
+                    yield return workspace;
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     /// <summary>A place that UI elements are added to; what it holds decides how.</summary>
@@ -314,13 +324,7 @@ namespace Microsoft.Practices.CompositeUI
 
         private UIExtensionSite Find(string name)
         {
-            for (WorkItem owner = _workItem; owner != null; owner = owner.Parent)
-            {
-                UIExtensionSite site;
-                if (owner.UIExtensionSites._sites.TryGetValue(name, out site))
-                    return site;
-            }
-            return null;
+            return _workItem.FindInChain(w => w.UIExtensionSites._sites, name);
         }
     }
 }
@@ -431,15 +435,10 @@ namespace Microsoft.Practices.CompositeUI.Commands
         {
             get
             {
-                for (WorkItem owner = _workItem; owner != null; owner = owner.Parent)
-                {
-                    Command command;
-                    if (owner.Commands._commands.TryGetValue(name, out command))
-                        return command;
-                }
-                var created = new Command(name);
-                _commands.Add(name, created);
-                return created;
+                Command command = _workItem.FindInChain(w => w.Commands._commands, name);
+                if (command == null)
+                    _commands.Add(name, command = new Command(name));
+                return command;
             }
         }
 

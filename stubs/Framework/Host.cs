@@ -79,12 +79,9 @@ namespace LANNOLOR.Welrilio.Infrastructure.Interface
         /// <summary>Closes the view in every workspace that shows it.</summary>
         public void CloseView()
         {
-            foreach (string name in new[] { "DockManagerWorkspace", "NavBarWorkspace", "ShellMdiContentWorkspace" })
-            {
-                IWorkspace workspace = WorkItem.Workspaces[name];
-                if (workspace != null && workspace.SmartParts.Contains(View))
+            foreach (IWorkspace workspace in WorkItem.Workspaces.ToList())
+                if (workspace.SmartParts.Contains(View))
                     workspace.Close(View);
-            }
         }
 
         public virtual void Dispose()

@@ -19,15 +19,35 @@ namespace Welrilio.StandInShell
         public IScenario ActiveScenario { get { return this; } }
     }
 
-    public class SpatiaLiteDataSource : IDataSourceSpatiaLite
+    /// <summary>What both data sources share: one open connection at a time.</summary>
+    public abstract class DataSource
     {
-        private SqliteConnection _connection;
-
-        public string DbFileName { get; set; }
-        public IDbConnection DbConnection { get { return _connection; } }
+        public IDbConnection DbConnection { get; private set; }
         public string ProjectionString { get { return "EPSG:" + DataSourceConstants.DefaultSrid; } }
         public MUModelOption ActiveModel { get; set; }
         public IScenarioManager ScenarioManager { get; } = new Scenario();
+
+        public bool OpenDatabase()
+        {
+            CloseDatabase();
+            DbConnection = Connect();
+            DbConnection.Open();
+            return true;
+        }
+
+        public void CloseDatabase()
+        {
+            if (DbConnection != null)
+                DbConnection.Dispose();
+            DbConnection = null;
+        }
+
+        protected abstract IDbConnection Connect();
+    }
+
+    public class SpatiaLiteDataSource : DataSource, IDataSourceSpatiaLite
+    {
+        public string DbFileName { get; set; }
 
         /// <summary>No write access while the file is read-only.</summary>
         public bool HasWriteAccess
@@ -35,20 +55,10 @@ namespace Welrilio.StandInShell
             get { return (File.GetAttributes(DbFileName) & FileAttributes.ReadOnly) == 0; }
         }
 
-        public bool OpenDatabase()
+        protected override IDbConnection Connect()
         {
-            CloseDatabase();
             bool readOnly = File.Exists(DbFileName) && !HasWriteAccess;
-            _connection = new SqliteConnection("Data Source=" + DbFileName + ";Version=3" + (readOnly ? ";Read Only=True" : ""));
-            _connection.Open();
-            return true;
-        }
-
-        public void CloseDatabase()
-        {
-            if (_connection != null)
-                _connection.Dispose();
-            _connection = null;
+            return new SqliteConnection("Data Source=" + DbFileName + ";Version=3" + (readOnly ? ";Read Only=True" : ""));
         }
 
         /// <summary>Clears the file's read-only flag and opens it again for writing.</summary>
@@ -59,7 +69,7 @@ namespace Welrilio.StandInShell
         }
     }
 
-    public class PostGisDataSource : IDataSourcePostGIS
+    public class PostGisDataSource : DataSource, IDataSourcePostGIS
     {
         private static readonly Dictionary<DbTablesAndFields.DbTableNames, string> TableColumns = new Dictionary<DbTablesAndFields.DbTableNames, string>
         {
@@ -71,18 +81,12 @@ namespace Welrilio.StandInShell
             { DbTablesAndFields.DbTableNames.mw_PumpStation, "geometry geometry(Polygon, {0})" },
         };
 
-        private NpgsqlConnection _connection;
-
         public string DbServer { get; set; }
         public int DbPort { get; set; }
         public string DbName { get; set; }
         public string DbUsername { get; set; }
         public string DbPasswd { get; set; }
         public int SRID { get { return DataSourceConstants.DefaultSrid; } }
-        public IDbConnection DbConnection { get { return _connection; } }
-        public string ProjectionString { get { return "EPSG:" + SRID; } }
-        public MUModelOption ActiveModel { get; set; }
-        public IScenarioManager ScenarioManager { get; } = new Scenario();
 
         /// <summary>No write access while the session's transactions default to read-only.</summary>
         public bool HasWriteAccess
@@ -95,19 +99,9 @@ namespace Welrilio.StandInShell
             return !string.IsNullOrEmpty(DbServer) && !string.IsNullOrEmpty(DbName);
         }
 
-        public bool OpenDatabase()
+        protected override IDbConnection Connect()
         {
-            CloseDatabase();
-            _connection = new NpgsqlConnection(ConnectionString(DbName));
-            _connection.Open();
-            return true;
-        }
-
-        public void CloseDatabase()
-        {
-            if (_connection != null)
-                _connection.Dispose();
-            _connection = null;
+            return new NpgsqlConnection(ConnectionString(DbName));
         }
 
         public bool EnableWriteAccess()
@@ -143,7 +137,7 @@ namespace Welrilio.StandInShell
 
         public int ExecuteSqlNonQuery(string sql, Dictionary<string, object> parameters)
         {
-            using (var command = new NpgsqlCommand(sql, _connection))
+            using (var command = new NpgsqlCommand(sql, (NpgsqlConnection)DbConnection))
             {
                 if (parameters != null)
                     foreach (var parameter in parameters)
@@ -169,7 +163,7 @@ namespace Welrilio.StandInShell
 
         private object Scalar(string sql)
         {
-            using (var command = new NpgsqlCommand(sql, _connection))
+            using (var command = new NpgsqlCommand(sql, (NpgsqlConnection)DbConnection))
                 return command.ExecuteScalar();
         }
 
