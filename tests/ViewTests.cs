@@ -38,7 +38,7 @@ namespace Tests
             Assert.Equal("Log View", _shell.Ui(() => dock.SelectedTab.Text));
 
             _shell.Ui(() => dock.Close(logView));
-            Assert.True(_shell.Ui(() => BarManager.ProcessShortcut(Keys.W | Keys.Control) && BarManager.ProcessShortcut(Keys.L | Keys.Control)));
+            Assert.True(_shell.Ui(() => new[] { Keys.ControlKey, Keys.W, Keys.ControlKey, Keys.L }.Select(k => BarManager.ProcessShortcut(k | Keys.Control)).ToArray().Last()));
             Assert.Contains(logView, _shell.Ui(() => dock.SmartParts));
 
             var grid = ShellFixture.Controls<DataGridView>(logView).Single();

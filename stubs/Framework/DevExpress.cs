@@ -231,6 +231,9 @@ namespace DevExpress.XtraBars
 
         public static bool ProcessShortcut(Keys keyData)
         {
+            Keys code = keyData & Keys.KeyCode;
+            if (code == Keys.ControlKey || code == Keys.ShiftKey || code == Keys.Menu)
+                return false;
             Keys first = _pendingKey;
             _pendingKey = Keys.None;
             BarItem[] items = Items.Where(i => i.ItemShortcut != null && i.Enabled).ToArray();
