@@ -10,7 +10,6 @@ using LANNOLOR.Welrilio.ProjectLoaderPFS.Interface.Service;
 using LANNOLOR.Welrilio.ProjectNodeData.ProjectCommon;
 using LANNOLOR.Welrilio.ProjectNodeData.SetupCommon;
 using LANNOLOR.Welrilio.SysCommonModule;
-using Microsoft.Practices.CompositeUI.EventBroker;
 using Xunit;
 
 namespace Tests
@@ -73,9 +72,8 @@ namespace Tests
             Assert.Equal(new[] { "DataBaseChanged Open", "ProjectOpened" }, recorder.Events);
 
             // The map, once initialized for an opened project, restores its layout; not after an import.
-            var mapInitialized = _shell.Shell.RootWorkItem.EventTopics["MapInitialized"];
-            _shell.Ui(() => mapInitialized.Fire(this, new EventArgs<InvokeReason>(InvokeReason.Import), null, PublicationScope.Global));
-            _shell.Ui(() => mapInitialized.Fire(this, new EventArgs<InvokeReason>(InvokeReason.Open), null, PublicationScope.Global));
+            _shell.Fire("MapInitialized", new EventArgs<InvokeReason>(InvokeReason.Import));
+            _shell.Fire("MapInitialized", new EventArgs<InvokeReason>(InvokeReason.Open));
             Assert.Equal("Layout restore", recorder.Events.Last());
             _shell.Shell.RootWorkItem.Items.Remove(recorder);
 
@@ -175,7 +173,7 @@ namespace Tests
 
             var projectFile = _shell.StatusManager.ProjFile;
             _shell.Ui(() => projectFile.UpdateDBInfo((int)DBTypes.Postgres, "localhost", "created", "postgres", "postgres", 5432, null));
-            _shell.Ui(() => _shell.Shell.RootWorkItem.EventTopics["DataBaseChanged"].Fire(this, new DbChangeEventArgs(DBTypes.Postgres, InvokeReason.Create), null, PublicationScope.Global));
+            _shell.Fire("DataBaseChanged", new DbChangeEventArgs(DBTypes.Postgres, InvokeReason.Create));
             Assert.Equal("MIKE URBAN, " + file + " - Base [PostGIS, localhost, created]", Caption);
         }
     }

@@ -10,6 +10,7 @@ using LANNOLOR.Welrilio.ProjectNodeData.SetupCommon;
 using LANNOLOR.Welrilio.SysCommonModule;
 using LANNOLOR.Welrilio.SysCommonModule.Interface.Services;
 using LANNOLOR.Welrilio.SysCommonModule.Services;
+using Microsoft.Practices.CompositeUI.EventBroker;
 using Welrilio.StandInShell;
 using Xunit;
 
@@ -86,6 +87,12 @@ namespace Tests
         }
 
         public T Service<T>() { return Shell.RootWorkItem.Services.Get<T>(); }
+
+        /// <summary>Publishes the topic on the UI thread, as another module of the host would.</summary>
+        public void Fire(string topic, EventArgs e)
+        {
+            Ui(() => Shell.RootWorkItem.EventTopics[topic].Fire(this, e, null, PublicationScope.Global));
+        }
 
         /// <summary>Closes the open project, answering No to saving it.</summary>
         public void CloseProject()

@@ -8,7 +8,6 @@ using LANNOLOR.Welrilio.Infrastructure.Interface;
 using LANNOLOR.Welrilio.SysCommonModule.Views.LogView;
 using LANNOLOR.Welrilio.SysCommonModule.Views.NavholderView;
 using Microsoft.Practices.CompositeUI;
-using Microsoft.Practices.CompositeUI.EventBroker;
 using Xunit;
 
 namespace Tests
@@ -21,11 +20,6 @@ namespace Tests
         public ViewTests(ShellFixture shell) { _shell = shell; }
 
         private WorkItem Module { get { return _shell.Shell.RootWorkItem.WorkItems["SysCommonModule"]; } }
-
-        private void Fire(string topic, EventArgs e)
-        {
-            _shell.Ui(() => _shell.Shell.RootWorkItem.EventTopics[topic].Fire(this, e, null, PublicationScope.Global));
-        }
 
         [Fact]
         public void ViewLogDocksTheLogWhoseRowsFollowTheFiltersAndProjectClosing()
@@ -47,9 +41,9 @@ namespace Tests
             var search = menu.OfType<ToolStripTextBox>().Single();
             Func<string[]> visibleRows = () => _shell.Ui(() => grid.Rows.Cast<DataGridViewRow>().Where(r => r.Visible).Select(r => (string)r.Cells[1].Value).ToArray());
             _shell.Ui(() => menu.OfType<ToolStripMenuItem>().Single(i => i.Text == "Clear all logs").PerformClick());
-            Fire("AddLogInfo", new EventArgs<LogViewInfo>(new LogViewInfo(TraceEventType.Warning, "disk low")));
-            Fire("AddLogInfo", new EventArgs<LogViewInfo>(new LogViewInfo(TraceEventType.Information, "model opened")));
-            Fire("AddLogInfo", new EventArgs<LogViewInfo>(new LogViewInfo(TraceEventType.Error, "import failed")));
+            _shell.Fire("AddLogInfo", new EventArgs<LogViewInfo>(new LogViewInfo(TraceEventType.Warning, "disk low")));
+            _shell.Fire("AddLogInfo", new EventArgs<LogViewInfo>(new LogViewInfo(TraceEventType.Information, "model opened")));
+            _shell.Fire("AddLogInfo", new EventArgs<LogViewInfo>(new LogViewInfo(TraceEventType.Error, "import failed")));
             Assert.Equal(3, _shell.Ui(() => grid.Rows.Count));
             Assert.Equal(new[] { "model opened" }, visibleRows());
 
@@ -60,7 +54,7 @@ namespace Tests
             _shell.Ui(() => search.Text = "");
             Assert.Equal(3, visibleRows().Length);
 
-            Fire("topic://Shell/ProjectClosing", EventArgs.Empty);
+            _shell.Fire("topic://Shell/ProjectClosing", EventArgs.Empty);
             Assert.Equal(0, _shell.Ui(() => grid.Rows.Count));
             _shell.Ui(() => severity.SelectedItem = "Information");
         }
