@@ -165,9 +165,8 @@ namespace LANNOLOR.Welrilio.SysCommonModule
 
         private void AddShowNavBarGroups()
         {
-            // Returns only when both parts exist; if just "NavLog" exists, AddNew with the same id
-            // is attempted again.
-            if (WorkItem.SmartParts.Contains("NavLog") && WorkItem.SmartParts.Contains("NavChart"))
+            // Returns when either part exists, so "NavLog" is added once only.
+            if (WorkItem.SmartParts.Contains("NavLog") || WorkItem.SmartParts.Contains("NavChart"))
             {
                 return;
             }
@@ -1288,8 +1287,7 @@ namespace LANNOLOR.Welrilio.SysCommonModule
 
             try
             {
-                // The wait form is closed only on the normal path; if an exception is thrown here,
-                // the message box appears while the wait form may still be showing.
+                // The wait form is closed on both paths, before any error is shown.
                 SplashScreenManager.ShowDefaultWaitForm(_shellForm, true, true, null, "Opening database...");
                 switch (dbType)
                 {
@@ -1342,6 +1340,7 @@ namespace LANNOLOR.Welrilio.SysCommonModule
             }
             catch (Exception exp)
             {
+                SplashScreenManager.CloseForm();
                 MessageBox.Show(exp.Message);
             }
 
@@ -1448,13 +1447,14 @@ namespace LANNOLOR.Welrilio.SysCommonModule
                                                  FilterIndex = 1,
                                                 RestoreDirectory = true
                                              };
-                    // Cancelling Save As writes nothing, yet ProjectFileSaved is still fired
-                    // below.
+                    // Cancelling Save As writes nothing and fires nothing.
                     if (saveFileDialog.ShowDialog() == DialogResult.OK && !string.IsNullOrEmpty(saveFileDialog.FileName))
                     {
                         _projFile.SaveFile(saveFileDialog.FileName);
                         UpdateRecentFileList(saveFileDialog.FileName);
                     }
+                    else
+                        return;
                 }
                 else
                 {

@@ -56,6 +56,7 @@ namespace Tests
         {
             var recorder = Import("\0\0\0\0Standard Jet DB\0 tables");
             _shell.WaitFor(() => recorder.Events.Contains("DataBaseChanged Import"));
+            Assert.DoesNotContain("Layout restore", recorder.Events);
             Assert.Contains("Imported " + Path.Combine(ShellFixture.Scratch, "model.mdb"), ((ImportFromMDB)_shell.Service<IImportFromMDB>()).Calls);
         }
 

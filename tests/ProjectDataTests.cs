@@ -32,6 +32,9 @@ namespace Tests
         public void ReadOfAnyLayerTakesTheLayerNamedOnTheFirstLine()
         {
             Assert.Equal(new[] { "C1", "C2" }, SelectionFileMus.Read(Write("", "msm_Catchment", "C1", "C2")).Selections.Keys.Cast<string>().OrderBy(k => k));
+            string file = Write("msm_Node", "N1", "N2", "", "msm_Link", "L1", "", "msm_Catchment", "C1");
+            Assert.Equal(new[] { "C1", "L1", "N1", "N2" }, SelectionFileMus.Read(file).Selections.Keys.Cast<string>().OrderBy(k => k));
+            using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
             Assert.Throws<ArgumentException>(() => SelectionFileMus.Read(Write("no_such_table", "X1")));
         }
 

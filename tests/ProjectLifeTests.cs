@@ -40,9 +40,13 @@ namespace Tests
         public void NewProjectAnsweredOkIsConnectedModifiedAndEnablesTheProjectCommands()
         {
             _shell.CloseProject();
+            var recorder = new Recorder();
+            _shell.Shell.RootWorkItem.Items.Add(recorder);
             string db = Path.Combine(ShellFixture.Scratch, "new.sqlite");
             _shell.Answer(ShellFixture.SetUp(d => { d.DBType = DBTypes.Spatialite; d.DBFilePath = db; }));
             _shell.Click("New");
+            _shell.Shell.RootWorkItem.Items.Remove(recorder);
+            Assert.DoesNotContain("Layout restore", recorder.Events);
 
             Assert.Equal("MIKE URBAN, <No project file> - Base [SpatiaLite, " + db + "]*", Caption);
             Assert.Equal(ConnectionState.Open, _shell.Service<IDataSourceSpatiaLite>().DbConnection.State);
@@ -54,6 +58,12 @@ namespace Tests
             _shell.Click("New");
             Assert.Equal("MIKE URBAN", Caption);
             Assert.False(_shell.Item("Close project").Enabled);
+
+            // A database that fails to open is reported after the wait form is gone.
+            _shell.Answer(ShellFixture.SetUp(d => { d.DBType = DBTypes.Postgres; d.ServerName = "localhost"; d.Port = 5432; d.UserName = "postgres"; d.Password = ""; }),
+                ShellFixture.Reply(DialogResult.OK), ShellFixture.Reply(DialogResult.OK));
+            _shell.Click("New");
+            Assert.DoesNotContain("Please wait", _shell.Ui(() => Application.OpenForms.Cast<Form>().Select(f => f.Text).ToArray()));
         }
 
         [Fact]
@@ -69,12 +79,7 @@ namespace Tests
             Assert.Equal(MUModelOption.MIKEURBAN, _shell.Service<IDataSourceSpatiaLite>().ActiveModel);
             Assert.EndsWith(";" + file, Settings.Default.RecentFileList);
             Assert.Equal(new[] { "DBServerName=srv", "DBName=opened", "DBPort=5433", "DBUser=modeller" }, Settings.Default.RecentDBConfig.Cast<string>());
-            Assert.Equal(new[] { "DataBaseChanged Open", "ProjectOpened" }, recorder.Events);
-
-            // The map, once initialized for an opened project, restores its layout; not after an import.
-            _shell.Fire("MapInitialized", new EventArgs<InvokeReason>(InvokeReason.Import));
-            _shell.Fire("MapInitialized", new EventArgs<InvokeReason>(InvokeReason.Open));
-            Assert.Equal("Layout restore", recorder.Events.Last());
+            Assert.Equal(new[] { "Layout restore", "DataBaseChanged Open", "ProjectOpened" }, recorder.Events);
             _shell.Shell.RootWorkItem.Items.Remove(recorder);
 
             // A new project takes the remembered server, port and user as its defaults.
@@ -89,13 +94,17 @@ namespace Tests
         public void SaveAsWritesTheProjectThatOpensAgainWithTheSameSettings()
         {
             _shell.Open(WriteProject("original", "server1", 6000));
+            var split = ShellFixture.Controls<SplitContainer>(_shell.Shell).First();
+            _shell.Ui(() => split.SplitterDistance = 200);
             string copy = Path.Combine(ShellFixture.Scratch, "copy.amp");
             _shell.Answer(ShellFixture.ChooseFile(copy));
             _shell.Click("Save as");
-            Assert.True(File.Exists(copy));
+            Assert.Contains("Layout|ShellSplitter|SplitterDistance=200", File.ReadAllLines(copy));
             Assert.EndsWith(";" + copy, Settings.Default.RecentFileList);
 
+            _shell.Ui(() => split.SplitterDistance = 300);
             _shell.Open(copy);
+            Assert.Equal(200, _shell.Ui(() => split.SplitterDistance));
             var data = _shell.Service<IProjectFileOperations>().ProjectRootNodeData.ModuleData;
             Assert.Equal(new object[] { DBTypes.Spatialite, "server1", 6000, "original", "modeller", true, false },
                 new object[] { data.DBType, data.ServerName, data.Port, data.DBName, data.UserName, data.CollectionSystem, data.WaterDistribute });
@@ -108,6 +117,11 @@ namespace Tests
             _shell.CloseProject();
             _shell.Answer(ShellFixture.SetUp(d => { d.DBType = DBTypes.Spatialite; d.DBFilePath = Path.Combine(ShellFixture.Scratch, "saved.sqlite"); }));
             _shell.Click("New");
+            _shell.Answer(ShellFixture.Reply(DialogResult.Cancel));
+            _shell.Click("Save as");
+            Assert.True(_shell.StatusManager.ProjectModified);
+            Assert.EndsWith("*", Caption);
+
             string file = Path.Combine(ShellFixture.Scratch, "saved.amp");
             _shell.Answer(ShellFixture.ChooseFile(file));
             _shell.Click("Save project to the database");

@@ -62,9 +62,10 @@ namespace Tests
         [Fact]
         public void ViewChartDocksTheNavHolderWithTheLogAsANavBarGroup()
         {
-            _shell.Ui(() => _shell.Controller.viewChart_ItemClick(this, EventArgs.Empty));
+            _shell.Click("Navigation");
+            _shell.Click("Navigation");
 
-            Assert.Contains(_shell.Shell.DockWorkspace.SmartParts, p => p is NavholderView);
+            Assert.Single(_shell.Shell.DockWorkspace.SmartParts, p => p is NavholderView);
             var navBar = (XtraNavBarWorkspace)Module.Workspaces["NavBarWorkspace"];
             Assert.IsType<LogView>(navBar.SmartParts.Single());
             Assert.Equal("Log View", _shell.Ui(() => navBar.ActiveGroup.Text));

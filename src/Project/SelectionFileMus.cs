@@ -97,21 +97,18 @@ namespace LANNOLOR.Welrilio.SysCommonModule.Project
                 }
                 else
                 {
-                    // Only the first non-blank line is read as a layer name; an unknown name
-                    // throws ArgumentException.
+                    // A block's first line names its layer; an unknown name throws
+                    // ArgumentException. Its muids follow up to the next blank line.
                     Layers layerid = EnumEx.GetValueFromDescription<Layers>(ln);
                     ln = reader.ReadLine();
-                    // Every remaining line, blank ones included, is added under that layer, so
-                    // blank lines repeat as duplicate keys and throw.
-                    while (ln != null)
+                    while (ln != null && ln != "")
                     {
                         sel.Add(layerid, ln);
                         ln = reader.ReadLine();
                     }
                 }
             }
-            // This reader is never closed, so the file stays open.
-            ln = reader.ReadLine();
+            reader.Close();
             return sel;
         }
 

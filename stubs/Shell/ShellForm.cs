@@ -1,8 +1,10 @@
 // Stand-in for the host program's shell, which is not here: a plain main window that offers the
 // module the sites, workspaces and events the real shell offers, and the start of the project.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -14,7 +16,9 @@ using LANNOLOR.Welrilio.DataModule.Interface;
 using LANNOLOR.Welrilio.DataModule.Interface.DataType;
 using LANNOLOR.Welrilio.DataModule.Interface.Services;
 using LANNOLOR.Welrilio.Infrastructure.Interface;
+using LANNOLOR.Welrilio.Infrastructure.Interface.Enum;
 using LANNOLOR.Welrilio.ProjectLoaderPFS.Interface.Service;
+using LANNOLOR.Welrilio.SysCommonModule;
 using Microsoft.Practices.CompositeUI;
 using Microsoft.Practices.CompositeUI.Commands;
 using Microsoft.Practices.CompositeUI.EventBroker;
@@ -34,7 +38,9 @@ namespace Welrilio.StandInShell
 
     public class ShellForm : Form
     {
+        private const string LayoutItem = "ShellSplitter";
         private readonly ToolStripStatusLabel _status = new ToolStripStatusLabel("Ready");
+        private readonly SplitContainer _split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 330 };
 
         public WorkItem RootWorkItem { get; private set; }
         public TabbedWorkspace MdiWorkspace { get; private set; }
@@ -78,6 +84,8 @@ namespace Welrilio.StandInShell
             var windowMenu = new ToolStripMenuItem("Window");
             windowMenu.DropDownItems.Add("New editor", null, (s, e) => MdiWorkspace.Show(new UserControl { Text = "Editor" }));
             windowMenu.DropDownItems.Add("Map view", null, (s, e) => MdiWorkspace.Show(new MapView()));
+            // The host's chart view button.
+            windowMenu.DropDownItems.Add("Navigation", null, (s, e) => ((ControlledWorkItem<ModuleController>)root.WorkItems["SysCommonModule"]).Controller.viewChart_ItemClick(s, e));
             var menu = new MenuStrip();
             menu.Items.AddRange(new ToolStripItem[] { appMenu, windowMenu });
             var quickAccess = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden };
@@ -89,13 +97,12 @@ namespace Welrilio.StandInShell
 
             MdiWorkspace = new TabbedWorkspace { Dock = DockStyle.Fill };
             DockWorkspace = new TabbedWorkspace { Dock = DockStyle.Fill };
-            var split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 330 };
-            split.Panel1.Controls.Add(MdiWorkspace);
-            split.Panel2.Controls.Add(DockWorkspace);
+            _split.Panel1.Controls.Add(MdiWorkspace);
+            _split.Panel2.Controls.Add(DockWorkspace);
             var statusBar = new StatusStrip();
             statusBar.Items.Add(_status);
 
-            Controls.Add(split);
+            Controls.Add(_split);
             Controls.Add(ribbon);
             Controls.Add(quickAccess);
             Controls.Add(menu);
@@ -143,6 +150,27 @@ namespace Welrilio.StandInShell
         {
             _status.Text = e.Message;
             RootWorkItem.EventTopics["AddLogInfo"].Fire(this, new EventArgs<LogViewInfo>(new LogViewInfo(e.Severity, e.Message)), null, PublicationScope.Global);
+        }
+
+        /// <summary>
+        /// Plays the host's map, which fires MapInitialized with the reason of the change once it
+        /// has loaded the database that a project opened, created or imported.
+        /// </summary>
+        [EventSubscription("DataBaseChanged", ThreadOption.UserInterface)]
+        public void OnDataBaseChanged(object sender, DbChangeEventArgs e)
+        {
+            RootWorkItem.EventTopics["MapInitialized"].Fire(this, new EventArgs<InvokeReason>(e.Reason), null, PublicationScope.Global);
+        }
+
+        /// <summary>Saves (false) or restores (true) the shell's one layout item, the splitter position.</summary>
+        [EventSubscription("topic://Shell/ProjectItemsLayoutRestoreOrSave", ThreadOption.UserInterface)]
+        public void OnProjectItemsLayoutRestoreOrSave(object sender, EventArgs<bool> e)
+        {
+            var layout = RootWorkItem.Services.Get<IProjectFileOperations>().LayoutManager.ItemsLayout;
+            if (!e.Data)
+                layout[LayoutItem] = new Dictionary<string, object> { { "SplitterDistance", _split.SplitterDistance } };
+            else if (layout.ContainsKey(LayoutItem))
+                _split.SplitterDistance = Convert.ToInt32(layout[LayoutItem]["SplitterDistance"], CultureInfo.InvariantCulture);
         }
 
         protected override void OnLoad(EventArgs e)
