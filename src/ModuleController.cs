@@ -835,10 +835,13 @@ namespace LANNOLOR.Welrilio.SysCommonModule
             }
 
             var dr =  MessageBox.Show(Properties.Resources.ImportOverwriteDBTip, "MIKE URBAN", MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
-            // Declining here returns without killing the helper process started above; it is
-            // killed on the next StartRemoteServer or ShutdownImportProcess.
+            // Declining here kills the helper process started above, as cancelling the file dialog does.
             if (dr == DialogResult.No)
+            {
+                if (!process.HasExited)
+                    process.Kill();
                 return;
+            }
 
             UpdateImportStatus(null, new StatusInfoEventArgs("Import is about to start", true, TraceEventType.Information, -1, 100));
              // DataBaseChanging is published before the connection is closed so subscribers can
@@ -854,23 +857,27 @@ namespace LANNOLOR.Welrilio.SysCommonModule
             dataSource.CloseDatabase();
 
             var importFromMdb = WorkItem.Services.Get<IImportFromMDB>();
+            var uiScheduler = TaskScheduler.FromCurrentSynchronizationContext();
             var thread = new Task<bool>(() =>
             {
                 // If the helper exited while the user was answering the dialogs, it is started
                 // again inside the task.
                 if (process == null || process.HasExited)
                     process = StartRemoteServer();
-                // This body runs on a pool thread, yet it sets menu captions and command status
-                // directly.
-                _importMdbMenu.Caption = _importMdbMenu.Hint = "Cancel Import";
-                WorkItem.Commands["ImportCommand"].Status = CommandStatus.Enabled;
-                _projectStatusManager.MDBImportOngoing = true;
+                // This body runs on a pool thread, so the menu caption and command status are set
+                // on the UI thread.
+                Task.Factory.StartNew(() =>
+                {
+                    _importMdbMenu.Caption = _importMdbMenu.Hint = "Cancel Import";
+                    WorkItem.Commands["ImportCommand"].Status = CommandStatus.Enabled;
+                    _projectStatusManager.MDBImportOngoing = true;
+                }, System.Threading.CancellationToken.None, TaskCreationOptions.None, uiScheduler).Wait();
                 return importFromMdb.Import(dataSource, fileName);
             });
 
-            // The success continuation waits for the helper process to exit, polling every 500 ms,
-            // before reopening the database, so the database file is not touched while the helper
-            // may still hold it.
+            // Both continuations run on the UI thread. The success continuation waits for the helper
+            // process to exit, polling every 500 ms, before reopening the database, so the database
+            // file is not touched while the helper may still hold it.
             thread.ContinueWith(_ =>
             {
                 while (process != null && !process.HasExited)
@@ -888,7 +895,7 @@ namespace LANNOLOR.Welrilio.SysCommonModule
                 _UpdateNewOpenRecentFileMenu(CommandStatus.Enabled);
                 _projectStatusManager.MDBImportOngoing = false;
 
-            }, TaskContinuationOptions.OnlyOnRanToCompletion);
+            }, System.Threading.CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, uiScheduler);
 
             // The failure path also reopens the database and enables the menus again, so a failed
             // import leaves the project usable; InnerException holds the first error thrown by the
@@ -906,7 +913,7 @@ namespace LANNOLOR.Welrilio.SysCommonModule
                 _UpdateNewOpenRecentFileMenu(CommandStatus.Enabled);
                 dataSource.OpenDatabase();
                 _projectStatusManager.MDBImportOngoing = false;
-            }, TaskContinuationOptions.OnlyOnFaulted);
+            }, System.Threading.CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, uiScheduler);
 
             thread.Start();
         }
@@ -1024,12 +1031,12 @@ namespace LANNOLOR.Welrilio.SysCommonModule
 
        private void OpenProjectFile(string file)
         {
-            // Thrown outside the try block, so a missing file propagates to the caller instead of
-            // the message boxes below; for a recent-file click this leaves the previous project
-            // already closed.
+            // A missing file, such as a recent file deleted since it was listed, is reported here;
+            // for a recent-file click the previous project is already closed.
             if (string.IsNullOrEmpty(file) || !File.Exists(file))
             {
-                throw new FileNotFoundException(string.Format(Properties.Resources.FileNotFound, file));
+                MessageBox.Show(string.Format(Properties.Resources.FileNotFound, file), "MIKE URBAN", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
             try
             {
@@ -1056,10 +1063,11 @@ namespace LANNOLOR.Welrilio.SysCommonModule
                     bool connectSuccess = _TryConnectDB(data.DBType, data.ServerName, data.DBName, data.Port,
                         data.UserName, data.Password, data.DBFilePath,mode);
 
-                    // On a failed connection the root node stays in place and IsOpened is not set,
-                    // unlike the exception paths, which remove the node.
+                    // On a failed connection the root node is removed, as on the exception paths,
+                    // and IsOpened is not set.
                     if (!connectSuccess)
                     {
+                        _projFile.RemoveProjectRootNode();
                         MessageBox.Show(Properties.Resources.OpenProjectFileError, "Error", MessageBoxButtons.OK,
                                         MessageBoxIcon.Error);
                         return;
@@ -1344,8 +1352,8 @@ namespace LANNOLOR.Welrilio.SysCommonModule
                 MessageBox.Show(exp.Message);
             }
 
-            // A read-only database counts as a failed connection unless the user agrees and write
-            // access can be enabled; it is left open either way.
+            // A read-only database counts as a failed connection, and is closed again, unless the
+            // user agrees and write access can be enabled.
             if (connectSuccess && dataSource != null && !dataSource.HasWriteAccess)
             {
                 var ret = MessageBox.Show("Database is not writeable. Enable write access?",
@@ -1356,11 +1364,13 @@ namespace LANNOLOR.Welrilio.SysCommonModule
                     {
                         MessageBox.Show("Enabling write access not possible. Cannot open database",
                                        "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        dataSource.CloseDatabase();
                         return false;
                     }
                 }
                 else
                 {
+                    dataSource.CloseDatabase();
                     return false;
                 }
             }
@@ -1562,12 +1572,14 @@ namespace LANNOLOR.Welrilio.SysCommonModule
                 }
                 catch (EventTopicException evtex)
                 {
+                    isClosed = false;
                     MessageBox.Show(evtex.Exceptions.Count > 0
                                         ? evtex.Exceptions[0].Message + evtex.Exceptions[0].StackTrace
                                         : evtex.Message + evtex.StackTrace);
                 }
                 catch (Exception exp)
                 {
+                    isClosed = false;
                     MessageBox.Show(exp.Message + exp.StackTrace);
                 }
             }
@@ -1730,6 +1742,7 @@ namespace LANNOLOR.Welrilio.SysCommonModule
                         bool connectSuccess = _TryConnectDB(data.DBType, data.ServerName, data.DBName, data.Port, data.UserName, data.Password, data.DBFilePath,mode);                        
                         if (!connectSuccess)
                         {
+                            _projFile.RemoveProjectRootNode();
                             MessageBox.Show(Properties.Resources.OpenProjectFileError, "Error",
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
                             return;
@@ -1851,8 +1864,13 @@ namespace LANNOLOR.Welrilio.SysCommonModule
                         return;
                     case DialogResult.Yes:
                         // Save uses Save As when the project has no path; a failed or cancelled
-                        // save still lets the close go ahead.
+                        // save leaves the project modified and cancels the close.
                         _SaveProjectFile(string.IsNullOrEmpty(_projFile.ProjectFilePath));
+                        if (_projectStatusManager.ProjectModified)
+                        {
+                            e.Cancel = true;
+                            return;
+                        }
                         break;
                 }
                 // ProjectFileSaved is fired for both Yes and No, so subscribers see it even when

@@ -55,7 +55,7 @@ namespace Tests
         public void ImportReopensTheDatabaseAndReportsTheChange()
         {
             var recorder = Import("\0\0\0\0Standard Jet DB\0 tables");
-            _shell.WaitFor(() => recorder.Events.Contains("DataBaseChanged Import"));
+            Assert.Contains("DataBaseChanged Import", recorder.Events);
             Assert.DoesNotContain("Layout restore", recorder.Events);
             Assert.Contains("Imported " + Path.Combine(ShellFixture.Scratch, "model.mdb"), ((ImportFromMDB)_shell.Service<IImportFromMDB>()).Calls);
         }

@@ -39,6 +39,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ALaterCallClosesTheFileThatAnEarlierCallLeftOpen()
+        {
+            string created = Write(), opened = Write("msm_Node", "N1");
+            SelectionFileMus.CreateSelectionFileMus(created);
+            SelectionFileMus.Write(Write(), new FeatureSelection());
+            SelectionFileMus.OpenFileMus(opened);
+            SelectionFileMus.Read(opened, Layers.Node);
+            foreach (string file in new[] { created, opened })
+                using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        }
+
+        [Fact]
         public void EnumExMapsLayersToTheirTableNamesAndBack()
         {
             Assert.Equal("mw_Pipe", EnumEx.GetLayerTableName(Layers.Pipe));

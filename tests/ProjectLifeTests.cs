@@ -70,8 +70,10 @@ namespace Tests
         public void OpenReadsTheFileConnectsItsDatabaseAndRemembersIt()
         {
             string file = WriteProject("opened");
-            var recorder = new Recorder();
-            _shell.Shell.RootWorkItem.Items.Add(recorder);
+            // Another module's root node, registered in the module's work item: reading the file
+            // registers it afresh, once.
+            var recorder = new ModuleRootRecorder();
+            _shell.Controller.WorkItem.Items.Add(recorder);
             _shell.Open(file);
 
             Assert.Equal("MIKE URBAN, " + file + " - Base [SpatiaLite, " + Path.Combine(ShellFixture.Scratch, "opened.sqlite") + "]", Caption);
@@ -80,7 +82,7 @@ namespace Tests
             Assert.EndsWith(";" + file, Settings.Default.RecentFileList);
             Assert.Equal(new[] { "DBServerName=srv", "DBName=opened", "DBPort=5433", "DBUser=modeller" }, Settings.Default.RecentDBConfig.Cast<string>());
             Assert.Equal(new[] { "Layout restore", "DataBaseChanged Open", "ProjectOpened" }, recorder.Events);
-            _shell.Shell.RootWorkItem.Items.Remove(recorder);
+            _shell.Controller.WorkItem.Items.Remove(recorder);
 
             // A new project takes the remembered server, port and user as its defaults.
             ProjectModuleSelectionData offered = null;
@@ -141,6 +143,11 @@ namespace Tests
             _shell.Click("Close project");
             Assert.EndsWith("*", Caption);
 
+            // Yes to saving, then Cancel in its Save As dialog, keeps the project too.
+            _shell.Answer(ShellFixture.Reply(DialogResult.Yes), ShellFixture.Reply(DialogResult.Cancel));
+            _shell.Click("Close project");
+            Assert.EndsWith("*", Caption);
+
             _shell.Answer(ShellFixture.Reply(DialogResult.Cancel));
             _shell.Do(() => _shell.Shell.Close());
             Assert.True(_shell.Ui(() => _shell.Shell.Visible));
@@ -171,6 +178,12 @@ namespace Tests
             _shell.Click("recent4.amp");
             Assert.StartsWith("MIKE URBAN, " + files[3] + " - Base", Caption);
             Assert.EndsWith(";" + files[3], Settings.Default.RecentFileList);
+
+            // A listed file deleted since is reported, and the application goes on.
+            File.Delete(files[4]);
+            _shell.Answer(ShellFixture.Reply(DialogResult.OK));
+            _shell.Click("recent5.amp");
+            Assert.Equal("MIKE URBAN", Caption);
         }
 
         [Fact]

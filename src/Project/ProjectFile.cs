@@ -102,10 +102,10 @@ namespace LANNOLOR.Welrilio.SysCommonModule.Project
                                         {
                                             ((IModuleRootBackNode)backNode).CheckVersionOfNodes();
                                         }
-                                        // The module root is taken out of the work item and its
-                                        // whole tree added again, so nodes changed by the read are
+                                        // The module root's whole tree is taken out of the work
+                                        // item and added again, so nodes changed by the read are
                                         // registered afresh.
-                                        _workItem.Items.Remove(_rootNode.ModulesRootNodes[enume]);
+                                        _RecursiveRemoveBackNodeFromWorkItem(backNode);
                                         _RecursiveAddBackNodeToWorkItem(backNode);
                                     }
                                 }

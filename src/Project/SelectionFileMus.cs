@@ -21,13 +21,16 @@ namespace LANNOLOR.Welrilio.SysCommonModule.Project
         
         #region methods
 
+        // Each call closes the stream that an earlier call left in its field before replacing it.
         public static void CreateSelectionFileMus(string Filename )
         {
+            if (writer != null) writer.Close();
             writer = System.IO.File.CreateText(Filename);
         }
 
         public static void OpenFileMus(String Filename)
         {
+            if (reader != null) reader.Close();
             reader = new StreamReader(Filename);
         }
         /// <summary>
@@ -37,6 +40,7 @@ namespace LANNOLOR.Welrilio.SysCommonModule.Project
         /// <param name="selection"></param>
         public static void Write(String Filename,FeatureSelection selection)
         {
+            if (writer != null) writer.Close();
             writer = System.IO.File.CreateText(Filename);
         }
 
@@ -47,6 +51,7 @@ namespace LANNOLOR.Welrilio.SysCommonModule.Project
         /// <returns></returns>
         public static FeatureSelection Read(string Filename,Layers layerid) 
         {
+            if (reader != null) reader.Close();
             reader = new StreamReader(Filename);
             FeatureSelection sel = new FeatureSelection();
             string ln;
@@ -85,6 +90,7 @@ namespace LANNOLOR.Welrilio.SysCommonModule.Project
         /// <returns></returns>
         public static FeatureSelection Read(string Filename)
         {
+            if (reader != null) reader.Close();
             reader = new StreamReader(Filename);
             FeatureSelection sel = new FeatureSelection();
             string ln = reader.ReadLine();
