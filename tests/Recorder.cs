@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using LANNOLOR.Welrilio.DataModule.Interface.DataType;
-using LANNOLOR.Welrilio.Infrastructure.Interface;
 using System.Threading;
 using System.Windows.Forms;
+using LANNOLOR.Welrilio.DataModule.Interface.DataType;
+using LANNOLOR.Welrilio.Infrastructure.Interface;
 using LANNOLOR.Welrilio.Infrastructure.Interface.Interface;
 using LANNOLOR.Welrilio.ProjectNodeData.Interface;
 using LANNOLOR.Welrilio.ProjectNodeData.ProjectCommon;
